@@ -1,0 +1,9 @@
+namespace com.mivolix.pos.driver
+{
+	public abstract class MF : Struct
+	{
+		protected MF()
+		{
+		}
+	}
+}
