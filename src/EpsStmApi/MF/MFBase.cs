@@ -226,7 +226,7 @@ namespace com.mivolix.pos.driver
 			m_Struct.iSize = Marshal.SizeOf(m_Struct);
 			m_Struct.iVersion = MF_BASE_VERSION01;
 			m_Struct.iRet = 0;
-			m_Struct.wErrorEject = (UInt16)MfEjectType.Auto;
+			m_Struct.wErrorEject = (UInt16)MfEjectType.MF_EJECT_DISCHARGE;
 			m_Struct.dwNotifyType = MF_BASE_MESSAGE_EVENT;
 
 			CreatePtrToStruct();

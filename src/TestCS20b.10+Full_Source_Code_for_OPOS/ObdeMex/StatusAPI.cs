@@ -6,50 +6,6 @@ using System.Drawing;
 
 namespace com.mivolix.pos.driver
 {
-    // Parameters for ASB
-    public enum ASB : uint
-    {
-        ONLINE                  = 0x00000001,
-        COVER_OPEN              = 0x00000002,
-        PAPER_FEED              = 0x00000004,
-        WAIT_ON_LINE            = 0x00000008,
-        PANEL_SWITCH            = 0x00000020,
-        DRAWER_KICK             = 0x00000080,
-        UNRECOVER_ERR           = 0x00000200,
-        AUTO_RECOVER_ERR        = 0x00000400,
-        RECEIPT_PAPER_EMPTY     = 0x00001000,
-        RECEIPT_NEAREND         = 0x00002000,
-        SLIP_PAPER_EMPTY        = 0x00020000,
-        SLIP_PAPER_END          = 0x00040000,
-        SLIP_PAPER_PAPER        = 0x00080000,
-        CHK_NEAR_ENDE           = 0x00200000,
-        STAMP_OR_ESCROW1        = 0x02000000,
-        PRESENTER               = 0x04000000,
-        STAMP_OR_ESCROW2        = 0x08000000,
-        BLACKMARK               = 0x10000000
-    }
-
-    // Parameters for Ink ASB
-    public enum InkASB : ushort
-    {
-        INK_ERR     = 0x0001,
-        INK_L_M_END = 0x0002,
-        INK_LNEAR_L = 0x0004,
-        INK_NEAR_L  = 0x0008,
-        CLEANING    = 0x0020,
-        CTRDG_NONE  = 0x0100,
-        INK_END     = 0x0200,
-        MAINTLOW    = 0x0300,
-        MAINTEND    = 0x0400
-    }
-
-    // Parameters for the BiOpenMonPrinter API
-    public enum OpenType
-    {
-        LOCAL   = 1,
-        WINDOWS = 2
-    };
-
     // Parameters for the BiSetPowerOffTime API
     public enum Power
     {
@@ -71,42 +27,6 @@ namespace com.mivolix.pos.driver
         ALARM       = 0x01
     };
 
-    // Parameters for the BiGetCounter & BiResetCounter API
-    public enum CounterIndex
-    {
-        STAMP           = 0x01,
-        CUTTER          = 0x02,
-        SAVING1         = 0x05,
-        BLACK_MARK      = 0x06,
-        LIFE_CUTTER     = 0x08,
-        PLACE_CHANGE    = 0x09,
-        PRN_SIZE_CHANGE = 0x0A
-    };
-
-    // Parameters for the BiOpenDrawer API
-    public enum Drawer
-    {
-        DRAWER1 = 0,
-        DRAWER2 = 0x01,
-        BUZZER  = 0xFF
-    };
-
-    // Parameters for the BiOpenDrawer API
-    public enum Pulse
-    {
-        ON_TIME_DEFAULT     = 0x00,
-        ON_TIME_50          = 0x01,
-        ON_TIME_100         = 0x02,
-        ON_TIME_150         = 0x03,
-        ON_TIME_200         = 0x04,
-        ON_TIME_250         = 0x05,
-        ON_TIME_300         = 0x06,
-        ON_TIME_350         = 0x07,
-        ON_TIME_400         = 0x08,
-        ON_TIME_450         = 0x09,
-        ON_TIME_500         = 0x0A,
-    }
-
     // Parameters for the BiGetInkStatusBackFunctionEx API
     public enum InkAlarmMode
     {
@@ -119,24 +39,6 @@ namespace com.mivolix.pos.driver
     {
         AC_POWER_SUPPLY_STATUS                 = 0,
         PS_BATTERY_STATUS                      = 1
-    };
-
-    public enum PowerStatus : byte
-    {
-        AC_POWER_SUPPLY_PRESENCE               = 1,
-        AC_POWER_SUPPLY_ABSENCE                = 0,
-        NO_CHARGE_OUT_OF_CHARGE_TIME           = 0,
-        NO_CHARGE_DURING_CHARGE_TIME           = 1,
-        CHARGING                               = 2,
-        PS_OFF                                 = 0,
-        PS_ON                                  = 1
-    };
-
-    public enum BatteryStatus : byte
-    {
-        BATTERY_EMPTY                          = 0,
-        BATTERY_NEAR_END                       = 1,
-        BATTERY_NORMAL_STATE                   = 2
     };
 
     //Parameters for the BiSetBatteryStatusBackFunctionEx APIs
@@ -168,108 +70,6 @@ namespace com.mivolix.pos.driver
         WAIT_UNTIL_INSERTED = 0xFF
     };
 
-    // Parameters for the BiMICRSelectDataHandling API
-    public enum CharSelect
-    {
-        BOTH    = 0x00,
-        MICR    = 0x01,
-        USERDEF = 0x02
-    };
-
-    public enum DetailSelect
-    {
-        LATESTS = 0x00,
-        ALL     = 0x01
-    };
-
-    public enum ErrorSelect
-    {
-        STOP        = 0x00,
-        INVALIDATE  = 0x10
-    };
-
-    // Parameters for the BiSCNSelectScanFace API
-    public enum ScanSide
-    {
-        FRONT   = 0x00,
-        REVERSE = 0x01,
-        BOTH    = 0x02
-    }
-
-    // Parameters for the BiSCNSetImageFormat & BiSCNGetImageFormat API
-    public enum Format
-    {
-        BITMAP  = 0x00,
-        TIFF    = 0x01,
-        BMPandTIFF  = 0x02,
-        TIFF_COMBINED = 0x03
-    }
-
-    // Parameters for the BiSCNSetImageQuality APIs
-    public enum ColorDepth
-    {
-        COLOR_256  = 0x00,
-        GRAY_8      = 0x01,
-        BINARY      = 0x02
-    }
-
-    public enum Color
-    {
-        STANDARD    = 0x00,
-        UNIFORMITY  = 0x01
-    }
-
-    public enum ExOption
-    {
-        COMPRESS    = 0x02,
-        NO_COMPRESS = 0x00
-    }
-
-    // Parameters for the BiSCNPreScan API
-    public enum PreScanResult
-    {
-        OK          = 0x00,
-        TOO_LIGHT   = 0x01,
-        TOO_DEEP    = 0x02,
-        ERROR       = 0xFF
-    }
-
-    public enum SelectSheet
-    {
-        NO_WAIT         = 0x00,
-        WAIT_INSERTION  = 0xFF
-    }
-
-    public enum NVMemory
-    {
-        SCANNING_AND_SAVING = 0x00,
-        NO_SAVING           = 0x01,
-        NO_SCANNING         = 0x02
-    }
-
-    public enum SCNStatus
-    {
-        COMPLETE        = 0x00,
-        NO_DATA         = 0x01,
-        RETRANSMISSION  = 0x02
-    }
-
-    // Bit code values for the SCNDetail enum.
-    public enum SCNDetail
-    {
-        DOUBLE  = 0x10,
-        OVER    = 0x08,
-        CANCEL  = 0x02,
-        EMPTY   = 0x01
-    }
-
-    // Parameters for the BiSCNSelectScanUnit API
-    public enum ScanUnit
-    {
-        SHEET   = 0x00,
-        AREA    = 0x80
-    }
-
     // Parameters for the BiSCNMICRFunction APIs
     public enum FunctionType
     {
@@ -291,44 +91,6 @@ namespace com.mivolix.pos.driver
         GET_PRINT_INFO      = 0x0034,
         DATA_RETRANS        = 0x0040,
         READ_HEAD_CLEANING  = 0x0041
-    }
-
-    // Parameters for the BiSCNMICRCancelFunction APIs
-    public enum MfEjectType
-    {
-        IMMEDIATELY_STOP = 0x0001,
-        RETURN_TO_FRONT  = 0x0002,
-        EJECT_TO_BACK    = 0x0003
-    }
-
-    // Parameters for the BiESCNEnable API
-    public enum Storage
-    {
-        DISABLE    = 0x00,
-        ENABLE_NV  = 0x01
-    }
-
-    // Parameters for the BiESCNClearImage APIs
-    public enum ClearImageFlag
-    {
-        SPECIFIC    = 0x00,
-        ALL         = 0x01
-    }
-
-    // Parameters for the BiESCNAutoSize API
-    public enum AutoSize
-    {
-        DISABLE = 0x00,
-        ENABLE  = 0x01
-    }
-
-    // Parameters for the BiESCNRotate API
-    public enum Rotate
-    {
-        ROT_0   = 0x00,
-        ROT_90  = 0x01,
-        ROT_180 = 0x02,
-        ROT_270 = 0x03
     }
 
     public class StatusAPI
@@ -811,8 +573,9 @@ namespace com.mivolix.pos.driver
             {
                 PointerAgent offlineCode = new PointerAgent(5);
                 if(updateLastError(LibWrapper.BiGetOfflineCode(m_iHandle, offlineCode.Pointer)) != ErrorCode.SUCCESS){return null;}
+                byte[] code = offlineCode.ToByteArray(offlineCode.Size);
                 offlineCode.InitializeBuffer();
-                return offlineCode.ToByteArray(offlineCode.Size);
+                return code;
             }
         }
 

@@ -29,6 +29,16 @@ namespace com.mivolix.pos.driver
 
         internal abstract void CreatePtrToStruct();
 
+        // What is handed to the DLL: the managed struct, written into the unmanaged block first.
+        internal System.IntPtr StructPointer
+        {
+            get
+            {
+                CreatePtrToStruct();
+                return m_ptrToStruct;
+            }
+        }
+
         #endregion
     }
 }
