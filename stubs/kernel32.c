@@ -8,7 +8,7 @@
 #include <errno.h>
 #include <pthread.h>
 #include <stdint.h>
-#include <time.h>
+#include "deadline.h"
 
 #define MAX_EVENTS      64
 #define INFINITE        0xFFFFFFFFu
@@ -45,13 +45,9 @@ void kernel32_set_event(int h)
 unsigned int WaitForSingleObject(void *handle, unsigned int ms)
 {
 	intptr_t h = (intptr_t)handle;
-	struct timespec t;
+	struct timespec t = deadline(ms);
 	unsigned int rc;
 	if (h <= 0 || h >= MAX_EVENTS || !used[h]) { last_error = ERROR_INVALID_HANDLE; return WAIT_FAILED; }
-	clock_gettime(CLOCK_REALTIME, &t);
-	t.tv_sec += ms / 1000;
-	t.tv_nsec += (long)(ms % 1000) * 1000000L;
-	if (t.tv_nsec >= 1000000000L) { t.tv_sec++; t.tv_nsec -= 1000000000L; }
 	pthread_mutex_lock(&mx);
 	while (!signaled[h]) {
 		if (ms == INFINITE) pthread_cond_wait(&cv, &mx);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Xunit;
 
 namespace com.mivolix.pos.driver.Tests
@@ -26,6 +27,27 @@ namespace com.mivolix.pos.driver.Tests
             byte typeid, font, exrom, euspecial;
             Assert.Equal(ErrorCode.SUCCESS, api.GetType(out typeid, out font, out exrom, out euspecial));
             Assert.Equal(new byte[] { 0x20, 1, 2, 3 }, new[] { typeid, font, exrom, euspecial });
+            api.CloseMonPrinter();
+        }
+
+        [Fact]
+        public void NotificationsCarryEachChangeUntilCancelled()
+        {
+            StatusAPI api = Printers.Open("notify", "port=COM7", "status=0x00000400");
+            List<uint> plain = new List<uint>();
+            List<string> ex = new List<string>();
+            api.StatusCallback += asb => plain.Add((uint)asb);
+            api.StatusCallbackEx += (asb, port) => ex.Add(port + ":" + (uint)asb);
+
+            Assert.Equal(ErrorCode.SUCCESS, api.SetStatusBack());
+            api.CancelError();
+            api.OpenDrawer(Drawer.EPS_BI_DRAWER_2, Pulse.EPS_BI_PULSE_800);
+            Assert.Equal(new[] { (uint)ASB.ASB_MECHANICAL_ERR, 0u, (uint)ASB.ASB_DRAWER_KICK }, plain);
+            Assert.Equal(new[] { "COM7:1024", "COM7:0", "COM7:4" }, ex);
+
+            Assert.Equal(ErrorCode.SUCCESS, api.CancelStatusBack());
+            api.PowerOff();
+            Assert.Equal(3, plain.Count);
             api.CloseMonPrinter();
         }
     }
