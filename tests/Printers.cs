@@ -1,4 +1,6 @@
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 
 namespace com.mivolix.pos.driver.Tests
@@ -12,6 +14,17 @@ namespace com.mivolix.pos.driver.Tests
         {
             Directory.CreateDirectory(Folder);
             Environment.SetEnvironmentVariable("OBDEMEX_PRINTERS", Folder);
+        }
+
+        // A PNG image of width by height pixels, written as name into the printers' folder.
+        public static byte[] Image(string name, int width, int height)
+        {
+            using (Bitmap bitmap = new Bitmap(width, height))
+            {
+                bitmap.SetPixel(1, 1, System.Drawing.Color.Red);
+                bitmap.Save(Path.Combine(Folder, name), ImageFormat.Png);
+            }
+            return File.ReadAllBytes(Path.Combine(Folder, name));
         }
 
         // A printer named after the test, with these "key=value" settings; opened through StatusAPI.

@@ -1646,6 +1646,7 @@ namespace com.mivolix.pos.driver
             {
                 ms = new MemoryStream(data, false);
                 image = new Bitmap(ms);
+                Size decoded = image.Size; // Mono's libgdiplus reports a stream that it can't decode only here
             }
             catch(Exception)
             {
