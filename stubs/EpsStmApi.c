@@ -873,18 +873,23 @@ int BiCheckPrint(int hh, unsigned char *result)
 
 /* ---- MICR ---- */
 
+/* The last MICR result into a caller's buffers; size is the line buffer's, then the line's length. */
+static void give_micr(printer *p, unsigned char *size, unsigned char *buf, unsigned char *status, unsigned char *detail)
+{
+	int n = (int)strlen(p->micr);
+	if (n >= *size) n = *size ? *size - 1 : 0;
+	memcpy(buf, p->micr, n);
+	buf[n] = 0;
+	*size = (unsigned char)n;
+	*status = p->micr_status;
+	*detail = p->micr_detail;
+}
+
 static void micr_back(printer *p)
 {
 	handle *o;
-	int n;
 	EACH_HANDLE(p, o) if (o->micr) {
-		n = (int)strlen(p->micr);
-		if (n >= *o->micr_size) n = *o->micr_size ? *o->micr_size - 1 : 0;
-		memcpy(o->micr_buf, p->micr, n);
-		o->micr_buf[n] = 0;
-		*o->micr_size = (unsigned char)n;
-		*o->micr_status = p->micr_status;
-		*o->micr_detail = p->micr_detail;
+		give_micr(p, o->micr_size, o->micr_buf, o->micr_status, o->micr_detail);
 		o->micr(p->port);
 	}
 }
@@ -902,18 +907,9 @@ int BiMICRReadCheck(int hh, unsigned char readFont, unsigned char waitInsertionT
 
 int BiMICRRetransmissionCheckData(int hh, unsigned char *size, unsigned char *buf, unsigned char *status, unsigned char *detail, int timeout)
 {
-	int n;
 	BEGIN(hh);
 	if (!p->micr_read) r = ERR_NOT_FOUND;
-	else {
-		n = (int)strlen(p->micr);
-		if (n >= *size) n = *size ? *size - 1 : 0;
-		memcpy(buf, p->micr, n);
-		buf[n] = 0;
-		*size = (unsigned char)n;
-		*status = p->micr_status;
-		*detail = p->micr_detail;
-	}
+	else give_micr(p, size, buf, status, detail);
 	END;
 }
 
