@@ -526,8 +526,7 @@ int BiCloseMonPrinter(int hh)
 {
 	BEGIN(hh);
 	if (p->lock == hh) { p->lock = 0; pthread_cond_broadcast(&cv); }
-	p->cancel = 1;
-	pthread_cond_broadcast(&cv);
+	if (h->running) { p->cancel = 1; pthread_cond_broadcast(&cv); }   /* only this handle's own run */
 	while (h->running) pthread_cond_wait(&cv, &mx);
 	h->used = 0;
 	if (--p->refs == 0) unload(p);
@@ -1388,13 +1387,14 @@ static void *mf_run(void *arg)
 	mf_scan *s;
 	int i, r;
 	pthread_mutex_lock(&mx);
-	for (i = 0; i < 2; i++)             /* the data of an earlier run is the caller's now */
-		if ((s = h->mf_scan[i])) { s->scanData = NULL; s->scanSize = 0; }
+	for (i = 0; i < 2; i++)             /* the data of an earlier run is the caller's now; its results are gone */
+		if ((s = h->mf_scan[i])) { s->scanData = NULL; s->scanSize = s->xSize = s->ySize = 0; s->status = s->detail = 0; }
 	r = wait_check(p, h->base->timeout);
 	if (r == SUCCESS && h->mf_micr) r = h->mf_micr->ret = read_micr(p, 0, SUCCESS);
-	for (i = 0; i < 2 && r == SUCCESS; i++) {
+	for (i = 0; i < 2; i++) {
 		if (!(s = h->mf_scan[i])) continue;
-		if (s->resolution != 0 && s->resolution != 100 && s->resolution != 120 && s->resolution != 200) r = s->ret = ERR_PARAM;
+		if (r != SUCCESS) s->ret = r;     /* a face that this run does not scan */
+		else if (s->resolution != 0 && s->resolution != 100 && s->resolution != 120 && s->resolution != 200) r = s->ret = ERR_PARAM;
 		else if ((r = s->ret = scan(p, i, s->imageID, s->addInfo, s->addInfoSize)) == SUCCESS) fill_scan(s, find_image(p, s->imageID));
 	}
 	if (r == SUCCESS && h->mf_print) h->mf_print->ret = SUCCESS;
@@ -1407,13 +1407,19 @@ static void *mf_run(void *arg)
 	return NULL;
 }
 
-/* A GET copies what was set into the caller's block, without the scan data. */
+/* A GET copies what was set into the caller's block, without the scan data; its add-info becomes a copy of its own, malloc'ed for MFScan to free. */
 static int get_block(mf_head *to, const mf_head *from)
 {
+	mf_scan *s = (mf_scan *)to;
 	if (!from) return ERR_NOT_EXEC;
 	if (to->size != from->size) return ERR_PARAM;
+	if (to != from && to->size == sizeof(mf_scan)) free(s->addInfo);
 	if (to != from) memcpy(to, from, from->size);
-	if (to->size == sizeof(mf_scan)) { ((mf_scan *)to)->scanData = NULL; ((mf_scan *)to)->scanSize = 0; }
+	if (to->size == sizeof(mf_scan)) {
+		s->scanData = NULL;
+		s->scanSize = 0;
+		if (to != from && s->addInfo) s->addInfo = copy_of(s->addInfo, s->addInfoSize);
+	}
 	return SUCCESS;
 }
 

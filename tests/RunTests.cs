@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Threading;
 using Xunit;
@@ -30,6 +31,7 @@ namespace com.mivolix.pos.driver.Tests
             MFPrint print = new MFPrint();
             front.ImageID = 9;
             front.Resolution = MfScanDpi.MF_SCAN_DPI_200;
+            front.AddInfoData = new byte[] { 1, 2, 3 };
             Assert.Equal(ErrorCode.SUCCESS, api.SCNMICRFunction(mfBase, FunctionType.SET_BASE_PARAM));
             Assert.Equal(ErrorCode.SUCCESS, api.SCNMICRFunction(micr, FunctionType.SET_MICR_PARAM));
             Assert.Equal(ErrorCode.SUCCESS, api.SCNMICRFunction(front, FunctionType.SET_FRONT_PARAM));
@@ -55,12 +57,25 @@ namespace com.mivolix.pos.driver.Tests
             MFScan again = new MFScan();
             Assert.Equal(ErrorCode.SUCCESS, api.SCNMICRFunction(again, FunctionType.DATA_RETRANS));
             Assert.Equal(png, ((MemoryStream)again.Data).ToArray());
+            // A GET gives the block its own copy of the add-info: each block frees only its own.
+            Func<byte[]> get = () =>
+            {
+                MFScan got = new MFScan();
+                Assert.Equal(ErrorCode.SUCCESS, api.SCNMICRFunction(got, FunctionType.GET_FRONT_STATUS));
+                return got.AddInfoData;
+            };
+            Assert.Equal(new byte[] { 1, 2, 3 }, get());
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.Equal(new byte[] { 1, 2, 3 }, front.AddInfoData);
 
             // The run discharged the check: the next one waits for another, for the base's timeout.
             mfBase.Timeout = 100;
             Assert.Equal(ErrorCode.SUCCESS, api.SCNMICRFunction(mfBase, FunctionType.SET_BASE_PARAM));
             Run(api);
             Assert.Equal(ErrorCode.ERR_PAPERINSERT_TIMEOUT, mfBase.Ret);
+            Assert.Equal(ErrorCode.ERR_PAPERINSERT_TIMEOUT, front.Ret);
+            Assert.Equal(0, front.Detail);
 
             Assert.Equal(ErrorCode.SUCCESS, api.SCNMICRFunction(FunctionType.CLEAR_FRONT_PARAM));
             Assert.Equal(ErrorCode.ERR_NOT_EXEC, api.SCNMICRFunction(again, FunctionType.GET_FRONT_STATUS));
@@ -81,6 +96,9 @@ namespace com.mivolix.pos.driver.Tests
                 api.MfDone += () => done.Set();
                 Assert.Equal(ErrorCode.SUCCESS, api.SCNMICRFunction(FunctionType.START));
                 Assert.Equal(ErrorCode.ERR_ACCESS, api.SCNMICRFunction(FunctionType.START));
+                // closing another handle on the printer leaves this handle's run waiting
+                new StatusAPI(OpenType.TYPE_PRINTER, "cancel").CloseMonPrinter();
+                Assert.False(done.WaitOne(200));
                 while (!done.WaitOne(50)) { Assert.Equal(ErrorCode.SUCCESS, api.SCNMICRCancelFunction(MfEjectType.MF_EJECT_RELEASE)); }
             }
             Assert.Equal(ErrorCode.ERR_ABORT, mfBase.Ret);

@@ -126,7 +126,7 @@ namespace com.mivolix.pos.driver.Tests
         [Fact]
         public void EachScanIsNotifiedUntilCancelled()
         {
-            byte[] png = Printers.Image("scanback.png", 200, 30);
+            byte[] png = Printers.Image("scanback.png", 140, 30);
             StatusAPI api = Printers.Open("scanback", "check.image=scanback.png", "port=COM4");
             List<string> seen = new List<string>();
             api.SCNReadCallback += (data, x, status, detail) => seen.Add(data.Length + "/" + x + "/" + status + "/" + detail);
@@ -134,8 +134,13 @@ namespace com.mivolix.pos.driver.Tests
             api.SCNReadCallbackEx += (data, x, status, detail, port) => seen.Add(port);
             Assert.Equal(ErrorCode.SUCCESS, api.SCNSetReadBack());
             api.SCNReadImage(1, SelectSheet.EPS_BI_SCN_CHECKPAPER, 0, null, NVMemory.EPS_BI_SCN_NVMEMORY_NOTSAVE);
-            // the callback gets the width as the scanner tells it: 0x80 plus the width in bytes
-            Assert.Equal(new[] { png.Length + "/" + (0x80 + 200 / 8) + "/COMPLETE/COMPLETE", "COM4" }, seen);
+            // the callback decodes the width as SCNRetransmissionImage does
+            byte[] image;
+            int imageX;
+            SCNStatus scnStatus;
+            SCNDetail scnDetail;
+            Assert.Equal(ErrorCode.SUCCESS, api.SCNRetransmissionImage(1, out image, out imageX, out scnStatus, out scnDetail, 100));
+            Assert.Equal(new[] { png.Length + "/" + imageX + "/COMPLETE/COMPLETE", "COM4" }, seen);
 
             Assert.Equal(ErrorCode.SUCCESS, api.SCNCancelReadBack());
             api.SCNReadImage(2, SelectSheet.EPS_BI_SCN_CHECKPAPER, 0, null, NVMemory.EPS_BI_SCN_NVMEMORY_NOTSAVE);

@@ -1525,6 +1525,7 @@ namespace com.mivolix.pos.driver
             int     size        = SCNLength.ToInt();
             byte[]  read        = SCNBuffer.ToByteArray(size);
             int     x           = SCNImageX.ToByte();
+            x                   = (x < 0x80 ? x : (x - 0x80) * 8);
             SCNStatus status    = (SCNStatus)SCNStatus.ToByte();
             SCNDetail detail    = (SCNDetail)SCNDetail.ToByte();
             if(SCNReadCallback != null) {SCNReadCallback(read, x, status, detail);}
