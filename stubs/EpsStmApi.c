@@ -1410,16 +1410,15 @@ static void *mf_run(void *arg)
 /* A GET copies what was set into the caller's block, without the scan data; its add-info becomes a copy of its own, malloc'ed for MFScan to free. */
 static int get_block(mf_head *to, const mf_head *from)
 {
-	mf_scan *s = (mf_scan *)to;
+	mf_scan *s = to->size == sizeof(mf_scan) ? (mf_scan *)to : NULL;
 	if (!from) return ERR_NOT_EXEC;
 	if (to->size != from->size) return ERR_PARAM;
-	if (to != from && to->size == sizeof(mf_scan)) free(s->addInfo);
-	if (to != from) memcpy(to, from, from->size);
-	if (to->size == sizeof(mf_scan)) {
-		s->scanData = NULL;
-		s->scanSize = 0;
-		if (to != from && s->addInfo) s->addInfo = copy_of(s->addInfo, s->addInfoSize);
+	if (to != from) {
+		if (s) free(s->addInfo);
+		memcpy(to, from, from->size);
+		if (s && s->addInfo) s->addInfo = copy_of(s->addInfo, s->addInfoSize);
 	}
+	if (s) { s->scanData = NULL; s->scanSize = 0; }
 	return SUCCESS;
 }
 
