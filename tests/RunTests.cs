@@ -53,7 +53,7 @@ namespace com.mivolix.pos.driver.Tests
 
             MFBase copy = new MFBase();
             Assert.Equal(ErrorCode.SUCCESS, api.SCNMICRFunction(copy, FunctionType.GET_BASE_PARAM));
-            Assert.Equal("COM9", copy.PortName.TrimEnd('\0'));
+            Assert.Equal("COM9", copy.PortName);
             MFScan again = new MFScan();
             Assert.Equal(ErrorCode.SUCCESS, api.SCNMICRFunction(again, FunctionType.DATA_RETRANS));
             Assert.Equal(png, ((MemoryStream)again.Data).ToArray());

@@ -180,7 +180,7 @@ namespace com.mivolix.pos.driver
 		{
 			get
 			{
-				return (new string(m_Struct.cPortName));
+				return (new string(m_Struct.cPortName).TrimEnd('\0'));
 			}
 		}
 		#endregion

@@ -89,7 +89,7 @@ namespace com.mivolix.pos.driver
         {
             get
             {
-                String str = new String(this.m_Struct.szManufactureDate);
+                String str = new String(this.m_Struct.szManufactureDate).TrimEnd('\0');
 
                 return str;
             }
@@ -102,6 +102,7 @@ namespace com.mivolix.pos.driver
                     throw new System.ArgumentException();
                 }
 
+                System.Array.Clear(this.m_Struct.szManufactureDate, 0, this.m_Struct.szManufactureDate.GetLength(0));
                 value_n.CopyTo(this.m_Struct.szManufactureDate, 0);
 
                 return;
@@ -153,7 +154,7 @@ namespace com.mivolix.pos.driver
         {
             get
             {
-                String str = new String(this.m_Struct.szMaker);
+                String str = new String(this.m_Struct.szMaker).TrimEnd('\0');
                 return str;
 
             }
@@ -166,6 +167,7 @@ namespace com.mivolix.pos.driver
                     throw new System.ArgumentException();
                 }
 
+                System.Array.Clear(this.m_Struct.szMaker, 0, this.m_Struct.szMaker.GetLength(0));
                 value_n.CopyTo(this.m_Struct.szMaker, 0);
 
                 return;
@@ -228,7 +230,7 @@ namespace com.mivolix.pos.driver
             internal ushort wYellow;
             internal ushort wBlack;
             internal ushort wInkWaste;
-            [MarshalAs(UnmanagedType.Bool)]
+            [MarshalAs(UnmanagedType.I1)]
             internal bool cBlankFlg;
             internal byte cBlankSpace;
             internal ushort wInitInkFillK;
