@@ -1407,7 +1407,7 @@ namespace com.mivolix.pos.driver
             if(InvalidByte(waitInsertionTime)){return updateLastError(ErrorCode.ERR_PARAM);}
             if(addInforData == null){addInforData = new byte[0];}
             byte inforSize = (byte)addInforData.Length;
-            if(InvalidByte(inforSize)){return updateLastError(ErrorCode.ERR_PARAM);}
+            if(InvalidByte(addInforData.Length)){return updateLastError(ErrorCode.ERR_PARAM);}
             PointerAgent pAddInfor = new PointerAgent(addInforData.Length);
             pAddInfor.SetValue(addInforData);
             ErrorCode ret = LibWrapper.BiSCNReadImage(m_iHandle, (ushort)id, (byte)selectSheet, waitInsertionTime,
@@ -1786,13 +1786,14 @@ namespace com.mivolix.pos.driver
         /* Private method for the SCNMICRFunction   */
         internal void ScanWait()
         {
-            if(m_Base == null){return;}
-            WaitForSingleObject(m_Base.NotifyEvent, INFINITE);
-            if(m_Base != null){m_Base.Update();}
-            if(m_Micr != null){m_Micr.Update();}
-            if(m_MfScanFront != null){m_MfScanFront.Update();}
-            if(m_MfScanBack != null){m_MfScanBack.Update();}
-            if(m_Print != null){m_Print.Update();}
+            MFBase mfBase = m_Base;
+            if(mfBase == null){return;}
+            WaitForSingleObject(mfBase.NotifyEvent, INFINITE);
+            m_Base?.Update();
+            m_Micr?.Update();
+            m_MfScanFront?.Update();
+            m_MfScanBack?.Update();
+            m_Print?.Update();
             if(MfDone != null){MfDone();}
         }
 
