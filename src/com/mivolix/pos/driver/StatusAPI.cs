@@ -293,7 +293,7 @@ namespace com.mivolix.pos.driver
         {
             get
             {
-                int status = 0x01;
+                int status = (int)ASB.ASB_NO_RESPONSE;
                 updateLastError(LibWrapper.BiGetStatus(m_iHandle, out status));
                 return (ASB)(status & ASBMASK);
             }
@@ -306,7 +306,7 @@ namespace com.mivolix.pos.driver
         /********************************************************************/
         public ErrorCode GetRealStatus(out ASB asb)
         {
-            int status = 0x01;
+            int status = (int)ASB.ASB_NO_RESPONSE;
             ErrorCode ret = LibWrapper.BiGetRealStatus(m_iHandle, out status);
             asb = (ASB)(status & ASBMASK);
             return updateLastError(ret);
@@ -1035,7 +1035,7 @@ namespace com.mivolix.pos.driver
             PointerAgent pReadData = new PointerAgent(SIZE);
             byte rdatasize = SIZE;
             byte s = 0x00;
-            byte d = 64;
+            byte d = (byte)com.mivolix.pos.driver.MICRDetail.COMPLETE;
             ErrorCode ret = LibWrapper.BiMICRRetransmissionCheckData(m_iHandle, ref rdatasize, pReadData.Pointer, out s, out d, timeout);
             status = (MICRStatus)s;
             detail = (MICRDetail)d;
@@ -1170,7 +1170,7 @@ namespace com.mivolix.pos.driver
                 byte[] b = pArea.ToByteArray(size);
                 for(int cnt = 0; (cnt < size ) && (cnt < 1270); cnt += 5)
                 {
-                    Rectangle rec = new Rectangle((int)b[cnt + 1], (int)b[cnt + 2], (int)(b[cnt + 3] - b[cnt + 1]), (int)(b[cnt + 4] - b[cnt + 2]));
+                    Rectangle rec = new Rectangle(b[cnt + 1], b[cnt + 2], b[cnt + 3] - b[cnt + 1], b[cnt + 4] - b[cnt + 2]);
                     areas.Add(b[cnt], rec);
                 }
             }
@@ -1225,7 +1225,7 @@ namespace com.mivolix.pos.driver
         /***************************************************************************/
         public ErrorCode SCNGetImageFormat(out Format format)
         {
-            byte tmpFormat = 0x03;
+            byte tmpFormat = (byte)Format.EPS_BI_SCN_BITMAP;
             ErrorCode ret = LibWrapper.BiSCNGetImageFormat(m_iHandle, out tmpFormat);
             format = (Format)tmpFormat;
             return updateLastError(ret);
@@ -1324,7 +1324,7 @@ namespace com.mivolix.pos.driver
         {
             byte startX, startY, endX, endY;
             ErrorCode ret = LibWrapper.BiSCNGetScanArea(m_iHandle, out startX, out startY, out endX, out endY);
-            area = new Rectangle((int)startX, (int)startY, (int)(endX - startX), (int)(endY - startY));
+            area = new Rectangle(startX, startY, endX - startX, endY - startY);
             return updateLastError(ret);
         }
 
@@ -1340,10 +1340,10 @@ namespace com.mivolix.pos.driver
         {
             byte tmpStartX, tmpStartY, tmpEndX, tmpEndY;
             ErrorCode ret = LibWrapper.BiSCNGetScanArea(m_iHandle, out tmpStartX, out tmpStartY, out tmpEndX, out tmpEndY);
-            startX = (int)tmpStartX;
-            startY = (int)tmpStartY;
-            endX = (int)tmpEndX;
-            endY = (int)tmpEndY;
+            startX = tmpStartX;
+            startY = tmpStartY;
+            endX = tmpEndX;
+            endY = tmpEndY;
             return updateLastError(ret);
         }
 
@@ -1383,7 +1383,7 @@ namespace com.mivolix.pos.driver
         public ErrorCode SCNPreScan(out PreScanResult result, out double threshold)
         {
             sbyte tmpThreshold = 0x00;
-            byte tmpResult = 0x40;
+            byte tmpResult = (byte)PreScanResult.NORMAL_COMPLETETION;
             ErrorCode ret = LibWrapper.BiSCNPreScan(m_iHandle, out tmpResult, out tmpThreshold);
             result = (PreScanResult)tmpResult;
             if(tmpThreshold == sbyte.MinValue){threshold = Double.NaN;}
@@ -1436,7 +1436,7 @@ namespace com.mivolix.pos.driver
             int rDataSize = IMAGESIZE;
             byte wImageX;
             byte retstatus = 0;
-            byte retdetail = 64;
+            byte retdetail = (byte)com.mivolix.pos.driver.SCNDetail.COMPLETE;
             ErrorCode ret = LibWrapper.BiSCNRetransmissionImage(m_iHandle, (ushort)id, ref rDataSize, pReadData.Pointer,
                                                                             out wImageX, out retstatus, out retdetail, timeout);
             status = (SCNStatus)retstatus;
@@ -1444,7 +1444,7 @@ namespace com.mivolix.pos.driver
             if(ret == ErrorCode.SUCCESS)
             {
                 data  = pReadData.ToByteArray(rDataSize);
-                imageX = (wImageX < 0x80 ? (int)wImageX : ((int)wImageX - 0x80) * 8);
+                imageX = (wImageX < 0x80 ? wImageX : (wImageX - 0x80) * 8);
             }
             pReadData.InitializeBuffer();
             return updateLastError(ret);
@@ -1696,12 +1696,9 @@ namespace com.mivolix.pos.driver
             {
                 /* Start polling of the MICR/Scan device    */
                 case FunctionType.START:
-                    unsafe
-                    {
-                        ret = LibWrapper.BiSCNMICRFunction(m_iHandle, IntPtr.Zero, (ushort)functionType);
-                        if(ret != ErrorCode.SUCCESS){break;}
-                        new System.Threading.Thread(ScanWait).Start();
-                    }
+                    ret = LibWrapper.BiSCNMICRFunction(m_iHandle, IntPtr.Zero, (ushort)functionType);
+                    if(ret != ErrorCode.SUCCESS){break;}
+                    new System.Threading.Thread(ScanWait).Start();
                     break;
                 /* Set the base setup parameter */
                 case FunctionType.SET_BASE_PARAM:
@@ -1865,7 +1862,7 @@ namespace com.mivolix.pos.driver
             {
                 ushort width = 0, height = 0;
                 updateLastError(LibWrapper.BiESCNGetDocumentSize(m_iHandle, out width, out height));
-                return new Size((int)width, (int)height);
+                return new Size(width, height);
             }
             set
             {
@@ -1896,7 +1893,7 @@ namespace com.mivolix.pos.driver
         /***************************************************************************/
         public ErrorCode SetReadWaitTimeOut(int timeout)
         {
-            if(InvalidUShort(timeout) == true){return updateLastError(ErrorCode.ERR_PARAM);}
+            if(InvalidUShort(timeout)){return updateLastError(ErrorCode.ERR_PARAM);}
             return updateLastError(LibWrapper.BiSetReadWaitTimeOut(m_iHandle, (ushort)timeout));
         }
 
