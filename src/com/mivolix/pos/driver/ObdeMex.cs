@@ -112,7 +112,7 @@ namespace com.mivolix.pos.driver
 					m_Struct.pAddInfoData = IntPtr.Zero;
 					m_Struct.bAddInfoDataSize = 0;
 				}
-				if(value != null && value.Length > 0 && value.Length < (int)MF_SCAN_VERSION)
+				if(value != null && value.Length > 0 && value.Length <= byte.MaxValue)
 				{
 					m_Struct.bAddInfoDataSize = (byte)value.Length;
 					m_Struct.pAddInfoData = System.Runtime.InteropServices.Marshal.AllocHGlobal(value.Length);
@@ -145,8 +145,7 @@ namespace com.mivolix.pos.driver
 				}
 				else
 				{
-					System.Drawing.Bitmap image = new System.Drawing.Bitmap(m_Image);
-					return image;
+					return new System.Drawing.Bitmap(m_Image);
 				}
 			}
 		}
@@ -162,9 +161,7 @@ namespace com.mivolix.pos.driver
 				}
 				else
 				{
-					System.IO.Stream data;
-					data = new MemoryStream(m_RawData, false);
-					return data;
+					return new MemoryStream(m_RawData, false);
 				}
 			}
 		}
