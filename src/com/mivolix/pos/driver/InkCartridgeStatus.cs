@@ -89,13 +89,11 @@ namespace com.mivolix.pos.driver
         {
             get
             {
-                String str = new String(this.m_Struct.szManufactureDate).TrimEnd('\0');
-
-                return str;
+                return new String(this.m_Struct.szManufactureDate).TrimEnd('\0');
             }
             set
             {
-                System.Array value_n = (System.Array)value.ToCharArray();
+                System.Array value_n = value.ToCharArray();
 
                 if (value_n.GetLength(0) >= this.m_Struct.szManufactureDate.GetLength(0))
                 {
@@ -104,8 +102,6 @@ namespace com.mivolix.pos.driver
 
                 System.Array.Clear(this.m_Struct.szManufactureDate, 0, this.m_Struct.szManufactureDate.GetLength(0));
                 value_n.CopyTo(this.m_Struct.szManufactureDate, 0);
-
-                return;
             }
         }
 
@@ -154,13 +150,11 @@ namespace com.mivolix.pos.driver
         {
             get
             {
-                String str = new String(this.m_Struct.szMaker).TrimEnd('\0');
-                return str;
-
+                return new String(this.m_Struct.szMaker).TrimEnd('\0');
             }
             set
             {
-                System.Array value_n = (System.Array)value.ToCharArray();
+                System.Array value_n = value.ToCharArray();
 
                 if (value_n.GetLength(0) >= this.m_Struct.szMaker.GetLength(0))
                 {
@@ -169,9 +163,6 @@ namespace com.mivolix.pos.driver
 
                 System.Array.Clear(this.m_Struct.szMaker, 0, this.m_Struct.szMaker.GetLength(0));
                 value_n.CopyTo(this.m_Struct.szMaker, 0);
-
-                return;
-
             }
         }
 
