@@ -71,7 +71,7 @@ namespace com.mivolix.pos.driver
 			}
 			set
 			{
-				m_Struct.wImageID = (ushort)(value>65535?65535:value<0?0:value);
+				m_Struct.wImageID = (ushort)(value>ushort.MaxValue?ushort.MaxValue:value<0?0:value);
 			}
 		}
 		/// <summary>
